@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace VptServer
+{
+    public partial class App : Application
+    {
+    }
+}
