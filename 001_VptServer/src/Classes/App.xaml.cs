@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Security.Permissions;
 using System.Security.AccessControl;
 using System.Windows.Threading;
-using VptExternalCirculation;
+using VirtualPatient;
 
 namespace VptServer.Classes
 {
