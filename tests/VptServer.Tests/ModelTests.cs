@@ -1,4 +1,3 @@
-using System;
 using VptServer.Classes;
 using Xunit;
 
@@ -123,11 +122,11 @@ namespace VptServer.Tests
             Assert.Equal(new double[] { 0, 0 }, data.dGasAP);
             Assert.Equal(0, data.dVap);
 
+            double[] mixed = (double[])data.ConLA.Clone();
             data.gasexecute = false;
             part.PrepareToSimulate();
 
-            Assert.Equal((0.008 * 200 + 0.1) / 210, data.ConLA[0], 12);
-            Assert.Equal((0.020 * 200 + 0.3) / 210, data.ConLA[1], 12);
+            Assert.Equal(mixed, data.ConLA);
             Assert.Equal(220, data.Vla, 12);
         }
 
