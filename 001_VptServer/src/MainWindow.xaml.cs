@@ -114,9 +114,10 @@ namespace VptServer
             {
                 listener = (Socket)ar.AsyncState;
                 newsocket = listener.EndAccept(ar);
+                listener.Close();
                 newsocket.NoDelay = false;
-                // The accepted socket replaces the listener in socketServer, so Stop closes only
-                // the client connection. Only one client is accepted per start.
+                // The listener is closed and the accepted socket replaces it in socketServer, so
+                // Stop closes the client connection. Only one client is accepted per start.
                 socketServer = newsocket;
                 byte[] buffer = new byte[bufferSize];
 
@@ -133,6 +134,10 @@ namespace VptServer
                     status.Text = ("VPT Client connected");
                 }));
 
+            }
+            catch (ObjectDisposedException)
+            {
+                // Stop closed the listener before a client connected.
             }
             catch (Exception ex)
             {
@@ -156,7 +161,7 @@ namespace VptServer
                 handler = (Socket)obj[1];
                 int nret = handler.EndReceive(ar);
                 // A zero-byte receive means the peer closed the connection. No further receive is
-                // posted, and the connection ends here.
+                // posted, and the socket is closed here.
                 if (nret > 0)
                 {                    
                     // Incoming chunks are appended to receiveBuffer, which holds 100 bytes. A
@@ -196,6 +201,10 @@ namespace VptServer
                         handler.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(receivecallback), obj);
                     }                    
                 }
+                else
+                {
+                    handler.Close();
+                }
             }
             catch (Exception e)
             {
@@ -207,9 +216,9 @@ namespace VptServer
         {
             try
             {
-                if (socketServer != null && socketServer.Connected)
+                if (socketServer != null)
                 {
-                    socketServer.Shutdown(SocketShutdown.Both);
+                    if (socketServer.Connected) socketServer.Shutdown(SocketShutdown.Both);
                     socketServer.Close(100);                    
                 }
                 socketServer = null;

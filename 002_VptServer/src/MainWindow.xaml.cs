@@ -122,10 +122,11 @@ namespace VptServer
             {
                 temp_serverSock = (Socket)ar.AsyncState;
                 connectedSock = temp_serverSock.EndAccept(ar);
+                temp_serverSock.Close();
                 // Nagle stays enabled on the connected socket.
                 connectedSock.NoDelay = false;
-                // The listener is replaced by the connected socket, so Stop closes only the client
-                // connection and no further accept is posted.
+                // The listener is closed and replaced by the connected socket, so Stop closes the
+                // client connection and no further accept is posted.
                 socketServer = connectedSock;
 
                 // バッファを作成
@@ -146,6 +147,10 @@ namespace VptServer
                 })
               );
             }
+            catch (ObjectDisposedException)
+            {
+                // Stop closed the listener before a client connected.
+            }
             catch (Exception e)
             {
                 MessageBox.Show(e.ToString());
@@ -154,8 +159,8 @@ namespace VptServer
 
         /// <summary>
         /// Collects bytes until a full request frame is present, answers it synchronously, and
-        /// re-arms the receive. When EndReceive returns 0, no new receive is posted, which ends the
-        /// session.
+        /// re-arms the receive. When EndReceive returns 0, no new receive is posted and the socket is
+        /// closed, which ends the session.
         /// </summary>
         public void receivecallback(IAsyncResult ar)
         {
@@ -214,6 +219,10 @@ namespace VptServer
 
 
                 }
+                else
+                {
+                    connectedSock.Close();
+                }
             }
             catch (Exception e)
             {
@@ -225,10 +234,10 @@ namespace VptServer
         {
             try
             {
-                // 接続があれば、ソケット通信を終了
-                if (socketServer != null && socketServer.Connected)
+                // ソケットを閉じる（接続があれば先に通信を終了）
+                if (socketServer != null)
                 {
-                    socketServer.Shutdown(SocketShutdown.Both);
+                    if (socketServer.Connected) socketServer.Shutdown(SocketShutdown.Both);
                     socketServer.Close(100);
                 }
 

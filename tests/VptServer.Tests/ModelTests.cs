@@ -56,11 +56,13 @@ namespace VptServer.Tests
     {
         /// <summary>
         /// Drives the model as MainWindow.ProcessData does for each frame, with a pulmonary side
-        /// that returns to the left atrium what left through the pulmonary artery.
+        /// that returns to the left atrium what left through the pulmonary artery. Returns the O2
+        /// sent to the pulmonary artery; extraO2 is added to the first frame's left atrial O2.
         /// </summary>
-        static void RunFrames(Vpt vpt, int frames, bool gasexecute)
+        static double RunFrames(Vpt vpt, int frames, bool gasexecute, double extraO2 = 0)
         {
             CommonData data = vpt.VptExtCirculation.commonData;
+            double sentO2 = 0;
             for (int n = 0; n < frames; n++)
             {
                 double dVla = data.dVap;
@@ -71,7 +73,7 @@ namespace VptServer.Tests
                 data.Pt = 0;
                 data.ConAP[(int)Gas.oxygen] = 0.0070;
                 data.ConAP[(int)Gas.carbondioxide] = 0.0215;
-                data.dGasLA[(int)Gas.oxygen] = dVla * 0.00893;
+                data.dGasLA[(int)Gas.oxygen] = dVla * 0.00893 + (n == 0 ? extraO2 : 0);
                 data.dGasLA[(int)Gas.carbondioxide] = dVla * 0.02046;
                 data.gasexecute = gasexecute;
 
@@ -79,7 +81,9 @@ namespace VptServer.Tests
                 vpt.GeneratePsbSample();
                 vpt.VptExtCirculation.PrepareToSimulate();
                 vpt.VptExtCirculation.SimulateOneIterationExternalCirculation(vpt.dt);
+                sentO2 += data.dGasAP[(int)Gas.oxygen];
             }
+            return sentO2;
         }
 
         [Fact]
@@ -96,6 +100,15 @@ namespace VptServer.Tests
             Assert.InRange(part.PaO2, 10, 14);
             Assert.InRange(part.PvO2, 3, 6);
             Assert.True(part.PvCO2 > part.PaCO2);
+        }
+
+        [Fact]
+        public void OxygenAddedToTheLeftAtriumAllReachesThePulmonaryArtery()
+        {
+            // Tissue uptake is the same in both runs, so the extra 1 mmol must come out in full
+            // once it has passed the veins.
+            double extra = RunFrames(new Vpt(), 200000, true, 1.0) - RunFrames(new Vpt(), 200000, true);
+            Assert.Equal(1.0, extra, 4);
         }
 
         [Fact]

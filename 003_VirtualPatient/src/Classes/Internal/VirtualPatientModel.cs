@@ -1724,9 +1724,10 @@ namespace VirtualPatient.Classes.Internal
                     else U = U - ConRVAD[i] * Qrvadi;
                     SatAtriumR[i] = (SatAtriumR[i] * Vraprev + U * dt) / Vra;
 
-                    // Flow along the veins changes linearly from Qvs at one end to Qri at the
-                    // other across the MaxIndexVeinS segments. dSat is the step between segments.
-                    dSat = (Qvs - Qri) / MaxIndexVeinS;
+                    // Flow along the veins changes linearly from Qas at the tissue end to Qvs at
+                    // the atrium end across the MaxIndexVeinS - 1 segments. dSat is the step
+                    // between segments.
+                    dSat = (Qas - Qvs) / (MaxIndexVeinS - 1);
                     tV = Vvs / MaxIndexVeinS;
                     t0V = Vvsprev / MaxIndexVeinS;
                     // The boundary cells are refreshed each step: cell 0 from tissue, and the last
@@ -1738,7 +1739,7 @@ namespace VirtualPatient.Classes.Internal
                     // given by the flow sign.
                     for (int j = (MaxIndexVeinS) - 1; j >= 1; j--)  //kolejne odcinki układu żylnego
                     {
-                        flow = Qvs - j * dSat;
+                        flow = Qas - j * dSat;
                         if (flow > 0)  //problem upwindingu
                             U = -SatVeinS[i, j] * (flow);
                         else
