@@ -155,8 +155,7 @@ namespace VptServer
             {
                 Socket handler;
                 byte[] data, buffer;
-                object[] obj = new object[2];
-                obj = (object[])ar.AsyncState;                
+                object[] obj = (object[])ar.AsyncState;
                 data = (byte[])obj[0];
                 handler = (Socket)obj[1];
                 int nret = handler.EndReceive(ar);
@@ -364,21 +363,21 @@ namespace VptServer
 
                 // Samples are generated before the circulation step and once per frame, which ties
                 // the breathing clock to the frame rate.
-                BitConverter.GetBytes((double)ExternalVptPart.GeneratePventSample()).CopyTo(data, 2);
-                BitConverter.GetBytes((double)ExternalVptPart.GeneratePsbSample()).CopyTo(data, 10);
+                BitConverter.GetBytes(ExternalVptPart.GeneratePventSample()).CopyTo(data, 2);
+                BitConverter.GetBytes(ExternalVptPart.GeneratePsbSample()).CopyTo(data, 10);
 
                 // This order matters: the left-atrium volume update in PrepareToSimulate must come
                 // before the iteration, whose results are then read back.
                 ExternalVptPart.VptExtCirculation.PrepareToSimulate();
                 ExternalVptPart.VptExtCirculation.SimulateOneIterationExternalCirculation(ExternalVptPart.dt);
 
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.Pla).CopyTo(data, 18);
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.Vla).CopyTo(data, 26);
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.dVap).CopyTo(data, 34);
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.ConLA[0]).CopyTo(data, 42);
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.ConLA[1]).CopyTo(data, 50);
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.dGasAP[0]).CopyTo(data, 58);
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.dGasAP[1]).CopyTo(data, 66);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.Pla).CopyTo(data, 18);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.Vla).CopyTo(data, 26);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.dVap).CopyTo(data, 34);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.ConLA[0]).CopyTo(data, 42);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.ConLA[1]).CopyTo(data, 50);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.dGasAP[0]).CopyTo(data, 58);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.dGasAP[1]).CopyTo(data, 66);
             }
             return data;
         }        

@@ -167,9 +167,7 @@ namespace VptServer
             try
             {
                 byte[] receiveBuffer;
-                object[] receiveObj = new object[2];
-
-                receiveObj = (object[])ar.AsyncState;
+                object[] receiveObj = (object[])ar.AsyncState;
                 receiveBuffer = (byte[])receiveObj[0];
                 Socket connectedSock = (Socket)receiveObj[1];
                 
@@ -387,21 +385,21 @@ namespace VptServer
                 // Offsets 0, 2 and 10 hold the version and the pressure samples. These are written
                 // before the circulation step, so they reflect the state before it.
                 BitConverter.GetBytes(ExternalVptPart.Version).CopyTo(senddata, 0);
-                BitConverter.GetBytes((double)ExternalVptPart.GeneratePventSample()).CopyTo(senddata, 2);
-                BitConverter.GetBytes((double)ExternalVptPart.GeneratePsbSample()).CopyTo(senddata, 10);
+                BitConverter.GetBytes(ExternalVptPart.GeneratePventSample()).CopyTo(senddata, 2);
+                BitConverter.GetBytes(ExternalVptPart.GeneratePsbSample()).CopyTo(senddata, 10);
 
                 //"受信した値で模型を動かす"
                 ExternalVptPart.VptExtCirculation.PrepareToSimulate();
                 ExternalVptPart.VptExtCirculation.SimulateOneIterationExternalCirculation(ExternalVptPart.dt);
 
                 //出力の必要な値の模型からの計算
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.Pla).CopyTo(senddata, 18);
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.Vla).CopyTo(senddata, 26);
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.dVap).CopyTo(senddata, 34);
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.ConLA[(int)Gas.oxygen]).CopyTo(senddata, 42);
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.ConLA[(int)Gas.carbondioxide]).CopyTo(senddata, 50);
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.dGasAP[(int)Gas.oxygen]).CopyTo(senddata, 58);
-                BitConverter.GetBytes((double)ExternalVptPart.VptExtCirculation.commonData.dGasAP[(int)Gas.carbondioxide]).CopyTo(senddata, 66);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.Pla).CopyTo(senddata, 18);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.Vla).CopyTo(senddata, 26);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.dVap).CopyTo(senddata, 34);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.ConLA[(int)Gas.oxygen]).CopyTo(senddata, 42);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.ConLA[(int)Gas.carbondioxide]).CopyTo(senddata, 50);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.dGasAP[(int)Gas.oxygen]).CopyTo(senddata, 58);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.dGasAP[(int)Gas.carbondioxide]).CopyTo(senddata, 66);
             }
             return senddata;
         }

@@ -1832,8 +1832,7 @@ namespace VirtualPatient.Classes.Internal
             {
                 // With gas transport off, pulmonary inflow volume still builds up, so dVap stays
                 // consistent when transport resumes.
-                double vaptx = (Qap + Qrvado) * dt;
-                commonData.dVap += vaptx;
+                commonData.dVap += (Qap + Qrvado) * dt;
             }
             return rv;
         }
