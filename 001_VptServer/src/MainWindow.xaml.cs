@@ -352,10 +352,10 @@ namespace VptServer
                     ExternalVptPart.VptExtCirculation.commonData.Vap = BitConverter.ToDouble(receiveddata, 18);
                     ExternalVptPart.VptExtCirculation.commonData.Vpulm = BitConverter.ToDouble(receiveddata, 26);
                     ExternalVptPart.VptExtCirculation.commonData.Pt = BitConverter.ToDouble(receiveddata, 34);
-                    ExternalVptPart.VptExtCirculation.commonData.ConAP[0] = BitConverter.ToDouble(receiveddata, 42);
-                    ExternalVptPart.VptExtCirculation.commonData.ConAP[1] = BitConverter.ToDouble(receiveddata, 50);
-                    ExternalVptPart.VptExtCirculation.commonData.dGasLA[0] = BitConverter.ToDouble(receiveddata, 58);
-                    ExternalVptPart.VptExtCirculation.commonData.dGasLA[1] = BitConverter.ToDouble(receiveddata, 66);
+                    ExternalVptPart.VptExtCirculation.commonData.ConAP[(int)Gas.oxygen] = BitConverter.ToDouble(receiveddata, 42);
+                    ExternalVptPart.VptExtCirculation.commonData.ConAP[(int)Gas.carbondioxide] = BitConverter.ToDouble(receiveddata, 50);
+                    ExternalVptPart.VptExtCirculation.commonData.dGasLA[(int)Gas.oxygen] = BitConverter.ToDouble(receiveddata, 58);
+                    ExternalVptPart.VptExtCirculation.commonData.dGasLA[(int)Gas.carbondioxide] = BitConverter.ToDouble(receiveddata, 66);
                     ExternalVptPart.VptExtCirculation.commonData.gasexecute = BitConverter.ToBoolean(receiveddata, 74);
                 }
 
@@ -374,10 +374,10 @@ namespace VptServer
                 BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.Pla).CopyTo(data, 18);
                 BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.Vla).CopyTo(data, 26);
                 BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.dVap).CopyTo(data, 34);
-                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.ConLA[0]).CopyTo(data, 42);
-                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.ConLA[1]).CopyTo(data, 50);
-                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.dGasAP[0]).CopyTo(data, 58);
-                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.dGasAP[1]).CopyTo(data, 66);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.ConLA[(int)Gas.oxygen]).CopyTo(data, 42);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.ConLA[(int)Gas.carbondioxide]).CopyTo(data, 50);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.dGasAP[(int)Gas.oxygen]).CopyTo(data, 58);
+                BitConverter.GetBytes(ExternalVptPart.VptExtCirculation.commonData.dGasAP[(int)Gas.carbondioxide]).CopyTo(data, 66);
             }
             return data;
         }        

@@ -171,15 +171,15 @@ namespace VptServer.Classes
         {
             // doing initialization stuff
             commonData.dVap = 0;
-            commonData.dGasAP[0] = 0;
-            commonData.dGasAP[1] = 0;
+            commonData.dGasAP[(int)Gas.oxygen] = 0;
+            commonData.dGasAP[(int)Gas.carbondioxide] = 0;
 
 
             // The left-atrium gas concentration is mixed by volume: old content plus the added gas
             // amount, divided by the new volume. This must run before Vla is updated, because it
             // reads the old Vla.
-            if (commonData.gasexecute) commonData.ConLA[0] = (commonData.ConLA[0] * commonData.Vla + commonData.dGasLA[0]) / (commonData.Vla + commonData.dVla);
-            if (commonData.gasexecute) commonData.ConLA[1] = (commonData.ConLA[1] * commonData.Vla + commonData.dGasLA[1]) / (commonData.Vla + commonData.dVla);
+            if (commonData.gasexecute) commonData.ConLA[(int)Gas.oxygen] = (commonData.ConLA[(int)Gas.oxygen] * commonData.Vla + commonData.dGasLA[(int)Gas.oxygen]) / (commonData.Vla + commonData.dVla);
+            if (commonData.gasexecute) commonData.ConLA[(int)Gas.carbondioxide] = (commonData.ConLA[(int)Gas.carbondioxide] * commonData.Vla + commonData.dGasLA[(int)Gas.carbondioxide]) / (commonData.Vla + commonData.dVla);
 
             commonData.Vla += commonData.dVla;
         }

@@ -1327,7 +1327,7 @@ namespace VirtualPatient.Classes.Internal
         {
             int rv = 0;
             // The clock starts negative.
-            simulationtime = -5;
+            simulationtime = VirtualPatientConstants.SimulationInitTime;
 
             // Gas parameters come before gas initialization, because the start concentrations
             // depend on bloodHb, bloodPh, Xo2 and MaxIndex values set here.
@@ -1351,7 +1351,7 @@ namespace VirtualPatient.Classes.Internal
         public int ReInitialization(VptExtCircCommonData commonData)
         {
             int rv = 0;
-            simulationtime = -5;
+            simulationtime = VirtualPatientConstants.SimulationInitTime;
 
             InitHeartSystemicCirculationGasTransportAndMethabolismParameters(commonData);
             HeartSystemicCirculationGasTransportAndMethabolismInitialization(commonData);
@@ -1465,7 +1465,7 @@ namespace VirtualPatient.Classes.Internal
 
         private void HeartSystemicCirculationGasTransportAndMethabolismInitialization(VptExtCircCommonData commonData)
         {
-            double[] ConT = new double[5];
+            double[] ConT = new double[VirtualPatientConstants.GasesAmount];
 
             //stężenia gazów we krwi żylnej
             ConT[1] = ToO2mmolPerLiterConcentration(5.3);
@@ -1671,8 +1671,8 @@ namespace VirtualPatient.Classes.Internal
             int rv = 0;
             double flow, U, dSat, tV, t0V;
 
-            double[] Q = new double[5];
-            double[] ConRVp = new double[5];
+            double[] Q = new double[VirtualPatientConstants.GasesAmount];
+            double[] ConRVp = new double[VirtualPatientConstants.GasesAmount];
 
             if (commonData.gasexecute)
             {
@@ -1925,19 +1925,19 @@ namespace VirtualPatient.Classes.Internal
         {
             // Gas arrays are indexed 1..4 and slot 0 is left unused, so the length is 5. Index 1
             // holds O2 and index 2 holds CO2.
-            SatAtriumR = new double[5];
-            SatHeartL = new double[5];
-            // The second dimension is MaxIndexAortaS + 1 (5 + 1 = 6), because the artery loops
-            // write index MaxIndexAortaS. Resize this if MaxIndexAortaS changes.
-            SatAortaS = new double[5, 6];
-            // The second dimension is MaxIndexVeinS + 1 (7 + 1 = 8), because the vein loops write
-            // index MaxIndexVeinS. Resize this if MaxIndexVeinS changes.
-            SatVeinS = new double[5, 8];
-            SatVeinT = new double[5];
-            SatMikro = new double[5];
-            PpMikro = new double[5];
-            ConRV = new double[5];
-            ConRVAD = new double[5];
+            SatAtriumR = new double[VirtualPatientConstants.GasesAmount];
+            SatHeartL = new double[VirtualPatientConstants.GasesAmount];
+            // The second dimension must be MaxIndexAortaS + 1 (5 + 1 = 6), because the artery loops
+            // write index MaxIndexAortaS. Change AortaSLegth with MaxIndexAortaS.
+            SatAortaS = new double[VirtualPatientConstants.GasesAmount, VirtualPatientConstants.AortaSLegth];
+            // The second dimension must be MaxIndexVeinS + 1 (7 + 1 = 8), because the vein loops
+            // write index MaxIndexVeinS. Change VeinSLength with MaxIndexVeinS.
+            SatVeinS = new double[VirtualPatientConstants.GasesAmount, VirtualPatientConstants.VeinSLength];
+            SatVeinT = new double[VirtualPatientConstants.GasesAmount];
+            SatMikro = new double[VirtualPatientConstants.GasesAmount];
+            PpMikro = new double[VirtualPatientConstants.GasesAmount];
+            ConRV = new double[VirtualPatientConstants.GasesAmount];
+            ConRVAD = new double[VirtualPatientConstants.GasesAmount];
         }
         #endregion
     }
