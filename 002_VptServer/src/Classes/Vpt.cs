@@ -1,6 +1,4 @@
 using System;
-using VptServer.Properties;
-using VptPart = VptServer.Classes.VirtualPatientHeartSystemicCirculationExternalModel;
 
 
 namespace VptServer.Classes
@@ -28,7 +26,7 @@ namespace VptServer.Classes
         double texp;
         double tcycle;
 
-        public VptPart VptExtCirculation;
+        public VirtualPatientHeartSystemicCirculationExternalModel VptExtCirculation;
 
         #endregion
 
@@ -46,7 +44,7 @@ namespace VptServer.Classes
             _freq = 1;
             _ratio = 50;
 
-            VptExtCirculation = new VptPart();
+            VptExtCirculation = new VirtualPatientHeartSystemicCirculationExternalModel();
         }
 
 
