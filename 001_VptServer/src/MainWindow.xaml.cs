@@ -314,11 +314,11 @@ namespace VptServer
             {
                 lock (ExternalVptPart)
                 {                    
-                    VirtualPatientHeartSystemicCirculationExternalModel v1 = ExternalVptPart.VptExtCirculation;
-                    bpnumeric.Text = "BP " + Math.Round(v1.BPsys) + "/" + Math.Round(v1.BPdias) + " (" + Math.Round(v1.BPmean) + ") [mmHg]";
-                    conumeric.Text = "CO " + String.Format("{0:0.#}", v1.CO) + " [l/min]";
-                    po2numeric.Text = "PO2 " + String.Format("{0:0.#}", v1.PaO2) + "/" + String.Format("{0:0.#}", v1.PvO2) + " [kPa]";
-                    pco2numeric.Text = "PCO2 " + String.Format("{0:0.#}", v1.PaCO2) + "/" + String.Format("{0:0.#}", v1.PvCO2) + " [kPa]";
+                    VirtualPatientHeartSystemicCirculationExternalModel part = ExternalVptPart.VptExtCirculation;
+                    bpnumeric.Text = "BP " + Math.Round(part.BPsys) + "/" + Math.Round(part.BPdias) + " (" + Math.Round(part.BPmean) + ") [mmHg]";
+                    conumeric.Text = "CO " + String.Format("{0:0.#}", part.CO) + " [l/min]";
+                    po2numeric.Text = "PO2 " + String.Format("{0:0.#}", part.PaO2) + "/" + String.Format("{0:0.#}", part.PvO2) + " [kPa]";
+                    pco2numeric.Text = "PCO2 " + String.Format("{0:0.#}", part.PaCO2) + "/" + String.Format("{0:0.#}", part.PvCO2) + " [kPa]";
                 }
             }
         }
