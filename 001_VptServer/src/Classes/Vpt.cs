@@ -1,10 +1,4 @@
 using System;
-using System.Windows;
-using System.Windows.Controls;
-using System.Net.Sockets;
-using System.Security.Permissions;
-using System.Security.AccessControl;
-using System.Windows.Threading;
 using VirtualPatient;
 
 namespace VptServer.Classes
